@@ -113,11 +113,12 @@ namespace Dist
             string target = destination.Text.Trim();
             if (target == "")
                 throw new ArgumentException("Choose a destination folder.");
-            string check = password.Text == "" ? "" :
-                Convert.ToBase64String(SHA256.Create().ComputeHash(Encoding.UTF8.GetBytes(password.Text)));
+            string check = Check(password.Text);
             foreach (item_set item in items)
                 if (item.Password != "" && item.Password != check)
                     throw new ArgumentException("The password is wrong.");
+
+            Aes aes = check == "" ? null : Cipher(password.Text);
 
             ProgressForm progress = new ProgressForm();
             bool cancelled = false;
@@ -140,13 +141,7 @@ namespace Dist
                         reader.BaseStream.Position = item.actual_index;
                         byte[] data = reader.ReadBytes((int)item.size);
                         if (item.Password != "")
-                        {
-                            Aes aes = Aes.Create();
-                            Rfc2898DeriveBytes derived = new Rfc2898DeriveBytes(password.Text, Encoding.UTF8.GetBytes("SFX salt"));
-                            aes.Key = derived.GetBytes(32);
-                            aes.IV = derived.GetBytes(16);
                             data = aes.CreateDecryptor().TransformFinalBlock(data, 0, data.Length);
-                        }
                         File.WriteAllBytes(item.detail.FullName, data);
                         progress.progressbar.PerformStep();
                     }
@@ -155,6 +150,26 @@ namespace Dist
             {
                 progress.Close();
             }
+        }
+
+        /// <summary>
+        /// The password check of the archive format: "" without a password. SFX writes the same.
+        /// </summary>
+        public static string Check(string password)
+        {
+            return password == "" ? "" : Convert.ToBase64String(SHA256.Create().ComputeHash(Encoding.UTF8.GetBytes(password)));
+        }
+
+        /// <summary>
+        /// The AES key and IV of the archive format, derived from the password. SFX encrypts with the same.
+        /// </summary>
+        public static Aes Cipher(string password)
+        {
+            Aes aes = Aes.Create();
+            Rfc2898DeriveBytes derived = new Rfc2898DeriveBytes(password, Encoding.UTF8.GetBytes("SFX salt"));
+            aes.Key = derived.GetBytes(32);
+            aes.IV = derived.GetBytes(16);
+            return aes;
         }
     }
 }

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Security.Cryptography;
-using System.Text;
 using System.Windows.Forms;
 
 namespace SFX
@@ -110,8 +109,8 @@ namespace SFX
         public void Build(string output)
         {
             File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Dist.exe"), output, true);
-            string check = password.Text == "" ? "" :
-                Convert.ToBase64String(SHA256.Create().ComputeHash(Encoding.UTF8.GetBytes(password.Text)));
+            string check = Dist.Form1.Check(password.Text);
+            Aes aes = check == "" ? null : Dist.Form1.Cipher(password.Text);
             int[] starts = new int[files.Count];
             long[] sizes = new long[files.Count];
             using (BinaryWriter writer = new BinaryWriter(new FileStream(output, FileMode.Append)))
@@ -119,14 +118,8 @@ namespace SFX
                 foreach (filenamer named in files)
                 {
                     byte[] data = File.ReadAllBytes(named.realfilename);
-                    if (check != "")
-                    {
-                        Aes aes = Aes.Create();
-                        Rfc2898DeriveBytes derived = new Rfc2898DeriveBytes(password.Text, Encoding.UTF8.GetBytes("SFX salt"));
-                        aes.Key = derived.GetBytes(32);
-                        aes.IV = derived.GetBytes(16);
+                    if (aes != null)
                         data = aes.CreateEncryptor().TransformFinalBlock(data, 0, data.Length);
-                    }
                     starts[named.index] = (int)writer.BaseStream.Position;
                     sizes[named.index] = data.Length;
                     writer.Write(data);
