@@ -16,7 +16,7 @@ namespace SFX
         public int index;
     }
 
-    struct serialff
+    struct trailer
     {
         public int fileoffset;
         public int folderoffset;
@@ -104,7 +104,7 @@ namespace SFX
 
         /// <summary>
         /// Writes Dist.exe, the data of each file (encrypted when a password is set), the folder
-        /// table, the file table and the serialff trailer.
+        /// table, the file table and the trailer.
         /// </summary>
         public void Build(string output)
         {
@@ -125,13 +125,13 @@ namespace SFX
                     writer.Write(data);
                 }
 
-                serialff trailer;
-                trailer.folderoffset = (int)writer.BaseStream.Position;
+                trailer offsets;
+                offsets.folderoffset = (int)writer.BaseStream.Position;
                 writer.Write(folders.Count);
                 foreach (string folder in folders)
                     writer.Write(folder);
 
-                trailer.fileoffset = (int)writer.BaseStream.Position;
+                offsets.fileoffset = (int)writer.BaseStream.Position;
                 writer.Write(files.Count);
                 foreach (filenamer named in files)
                 {
@@ -141,8 +141,8 @@ namespace SFX
                     writer.Write(sizes[named.index]);
                     writer.Write(check);
                 }
-                writer.Write(trailer.fileoffset);
-                writer.Write(trailer.folderoffset);
+                writer.Write(offsets.fileoffset);
+                writer.Write(offsets.folderoffset);
             }
         }
     }
